@@ -10,10 +10,9 @@ namespace MediaStreamSourceNS
 {
     public partial class MediaScreen
     {
-        /// <summary>
-        /// Both handlers in this class are empty, so the Open Stream button does not yet start or
-        /// attach a stream source.
-        /// </summary>
+        // The source that the player has while a stream is open.
+        MyDerivedMediaStreamSource _mediaSource;
+
         public MediaScreen()
         {
 
@@ -23,7 +22,24 @@ namespace MediaStreamSourceNS
         //Click event for Open Stream button
         private void OpenStream_Click(object sender, RoutedEventArgs e)
         {
+            // The player gets the new source only if the automation worker could start.
+            MyDerivedMediaStreamSource source = new MyDerivedMediaStreamSource();
+            if (source.startStreamThread())
+            {
+                _mediaSource = source;
+                mediaPlayer.SetSource(_mediaSource);
+            }
+        }
 
+        //Click event for Close Stream button
+        private void CloseStream_Click(object sender, RoutedEventArgs e)
+        {
+            if (_mediaSource != null)
+            {
+                _mediaSource.closeStream();
+                mediaPlayer.Stop();
+                _mediaSource = null;
+            }
         }
 
         //Layout root to check 

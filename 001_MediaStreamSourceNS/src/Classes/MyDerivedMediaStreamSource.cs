@@ -201,6 +201,14 @@ namespace MediaStreamSourceNS.Classes
             ReportGetSampleCompleted(mediaSample);
         }
 
+        /// <summary>
+        /// _done is static, so this stops the worker of every instance, after the frame it is on.
+        /// </summary>
+        public void closeStream()
+        {
+            _done = true;
+        }
+
         public Boolean startStreamThread()
         {
 
@@ -209,8 +217,7 @@ namespace MediaStreamSourceNS.Classes
             if (AutomationFactory.IsAvailable)
             {
 
-                // The worker loop runs while _done is false, and nothing in the shown code sets it
-                // back to true.
+                // The worker loop runs while _done is false, until closeStream sets it back to true.
                 _done = false;
 
                 _worker.WorkerReportsProgress = true;
