@@ -38,6 +38,19 @@ namespace MediaStreamSource.Tests
         }
 
         /// <summary>
+        /// Plays the AVI, written at the part's path, until three frames show, then closes the
+        /// stream; gives the frames shown.
+        /// </summary>
+        public int PlayThenClose(string windowsPath, int rate)
+        {
+            WriteAvi(windowsPath, rate);
+            Click("OpenStream");
+            WaitFor(() => Player.FramesShown >= 3);
+            Click("CloseStream");
+            return Player.FramesShown;
+        }
+
+        /// <summary>
         /// Writes an uncompressed 24-bit 640x480 AVI of two frames at rate frames a second to the
         /// part's Windows path under C:.
         /// </summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Runtime.InteropServices.Automation;
 using System.Threading;
@@ -10,20 +11,19 @@ using Xunit;
 
 namespace MediaStreamSource.Tests
 {
-    public class MainPageTests
+    public class StreamTests
     {
         private const string Avi = @"C:\Users\SampleUser\Desktop\Golf Swings\GolfSwings\Player\player_swing.avi_out.avi";
 
-        [Fact]
-        public void OpenStreamShowsFramesTopSideUpAndCloseStreamStopsThem()
+        // Part 001 always flips; part 002 flips while its Flip box is checked, as it starts.
+        [Theory]
+        [InlineData(typeof(MediaStreamSourceNS.App), @"C:\Users\Jane Doe\Desktop\Golf Swings\GolfSwings\Sample\sample_swing.avi_out.avi")]
+        [InlineData(typeof(App), Avi)]
+        public void OpenStreamShowsFramesTopSideUpAndCloseStreamStopsThem(Type app, string avi)
         {
-            using (var part = new Part(typeof(App)))
+            using (var part = new Part(app))
             {
-                part.WriteAvi(Avi, 25);
-                part.Click("OpenStream");
-                Part.WaitFor(() => part.Player.FramesShown >= 3);
-                part.Click("CloseStream");
-                int shown = part.Player.FramesShown;
+                int shown = part.PlayThenClose(avi, 25);
                 Thread.Sleep(300);
 
                 Assert.Equal(MediaElementState.Stopped, part.Player.CurrentState);
@@ -86,12 +86,9 @@ namespace MediaStreamSource.Tests
         {
             using (var part = new Part(typeof(App)))
             {
-                part.WriteAvi(Avi, 0);
-                part.Click("OpenStream");
-                Part.WaitFor(() => part.Player.FramesShown >= 3);
-                part.Click("CloseStream");
+                int shown = part.PlayThenClose(Avi, 0);
                 // Each step is two frame durations at 30 fps.
-                Assert.InRange(part.Player.Position.Ticks / (part.Player.FramesShown - 1), 660000, 666667);
+                Assert.InRange(part.Player.Position.Ticks / (shown - 1), 660000, 666667);
             }
         }
     }
