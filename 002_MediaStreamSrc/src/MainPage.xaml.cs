@@ -23,6 +23,8 @@ namespace MediaStreamSrc
                 // Each Open click builds a new source, and the player gets it only if the
                 // automation worker could start.
                 _mediaSource = new MyDerivedMediaStreamSource();
+                // The new source turns its frames as the Flip box shows.
+                _mediaSource.flipped(chkFlip.IsChecked == true);
                 if(_mediaSource.startStreamThread()){
                     mediaOpen = true;
                     mediaPlayer.SetSource(_mediaSource);
@@ -43,8 +45,8 @@ namespace MediaStreamSrc
             };
             chkFlip.Checked += (s, ex) =>
                 {
-                    // With no open stream there is nothing to update, and a new source always
-                    // starts with flipping on.
+                    // With no open stream there is nothing to update; Open Stream hands the box's
+                    // state to a new source.
                     if (_mediaSource != null)
                         _mediaSource.flipped(true);
                 };

@@ -52,9 +52,9 @@ namespace MediaStreamSource.Tests
 
         /// <summary>
         /// Writes an uncompressed 24-bit 640x480 AVI of two frames at rate frames a second to the
-        /// part's Windows path under C:.
+        /// part's Windows path under C:; with halvesSwapped, the second frame is the first upside down.
         /// </summary>
-        public void WriteAvi(string windowsPath, int rate)
+        public void WriteAvi(string windowsPath, int rate, bool halvesSwapped = false)
         {
             string path = _driveC + windowsPath.Substring(2).Replace('\\', '/');
             Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -62,11 +62,12 @@ namespace MediaStreamSource.Tests
             byte[] frame = new byte[640 * 480 * 3];
             for (int i = 0; i < frame.Length; i++)
                 frame[i] = (i < frame.Length / 2 ? BottomPixel : TopPixel)[i % 3];
+            byte[] second = halvesSwapped ? frame[(frame.Length / 2)..].Concat(frame[..(frame.Length / 2)]).ToArray() : frame;
             byte[] strh = Chunk("strh", Ascii("vids"), Ints(0, 0, 0, 0, 1, rate, 0, 2, 0, 0, 0, 0, 0));
             byte[] strf = Chunk("strf", Ints(40, 640, 480, 1 | 24 << 16, 0, 0, 0, 0, 0, 0));
             File.WriteAllBytes(path, Chunk("RIFF", Ascii("AVI "),
                 Chunk("LIST", Ascii("hdrl"), Chunk("LIST", Ascii("strl"), strh, strf)),
-                Chunk("LIST", Ascii("movi"), Chunk("00db", frame), Chunk("00db", frame))));
+                Chunk("LIST", Ascii("movi"), Chunk("00db", frame), Chunk("00db", second))));
         }
 
         private static byte[] Ascii(string s)
@@ -83,6 +84,14 @@ namespace MediaStreamSource.Tests
         {
             byte[] body = data.SelectMany(d => d).ToArray();
             return Ascii(id).Concat(BitConverter.GetBytes(body.Length)).Concat(body).ToArray();
+        }
+
+        /// <summary>
+        /// How many AVI files the process holds open.
+        /// </summary>
+        public static int OpenAvis()
+        {
+            return new DirectoryInfo("/proc/self/fd").GetFiles().Count(fd => fd.LinkTarget?.EndsWith(".avi") == true);
         }
 
         public static void WaitFor(Func<bool> done)

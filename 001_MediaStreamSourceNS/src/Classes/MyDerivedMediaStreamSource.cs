@@ -54,17 +54,17 @@ namespace MediaStreamSourceNS.Classes
         Queue<Sample> sampleBufferList = new Queue<Sample>(); //size defined by const
 
         /// <summary>
-        /// This is built from _speed while the field initializer runs, before the worker assigns a
-        /// frame rate, so it holds whatever _speed was then, which is zero for the first instance.
+        /// The wait for a frame, in seconds, is whatever the static _speed holds at construction:
+        /// 30 by default, or the rate left by an earlier stream.
         /// </summary>
         TimeSpan timeout = TimeSpan.FromSeconds((double)_speed);
 
-        public static long _speed;
+        public static long _speed = 30;
 
         //Primitive sample dictionary allocated once than and again passed onto to MediaStreamSample constructor
         Dictionary<MediaSampleAttributeKeys, string> emptyDictionary = new Dictionary<MediaSampleAttributeKeys, string>();
 
-        private static bool _done = true;
+        private bool _done = true;
 
         private BackgroundWorker _worker = new BackgroundWorker();
 
@@ -82,8 +82,8 @@ namespace MediaStreamSourceNS.Classes
         /// </summary>
         byte[] frameBytes = new byte[_frameHeight * _frameWidth * 3]; //24
         /// <summary>
-        /// Every queued Sample refers to this same array, so a frame in the queue can be
-        /// overwritten by the next conversion before it is copied out.
+        /// The worker converts each frame into this array and queues a copy of it, so the next
+        /// conversion does not overwrite a frame that waits in the queue.
         /// </summary>
         byte[] RGBASample = new byte[_frameBufferSize]; //32
 
@@ -153,7 +153,8 @@ namespace MediaStreamSourceNS.Classes
 
         protected override void CloseMedia()
         {
-
+            // The player has dropped this source, so its worker stops and closes the AVI.
+            _done = true;
         }
 
         //Trying to grab every sample of the buffered queue
@@ -202,7 +203,7 @@ namespace MediaStreamSourceNS.Classes
         }
 
         /// <summary>
-        /// _done is static, so this stops the worker of every instance, after the frame it is on.
+        /// Stops this source's worker, after the frame it is on.
         /// </summary>
         public void closeStream()
         {
@@ -225,11 +226,16 @@ namespace MediaStreamSourceNS.Classes
                 {
 
                     dynamic dynCls = AutomationFactory.CreateObject("myAVI.myAVIcls");
-                    if (dynCls.openAVIFile(_filepath))
+                    // Without an open file and video stream, the worker ends without queuing frames.
+                    if (!dynCls.openAVIFile(_filepath))
                     {
+                        dynCls.closeFrames();
+                        return;
                     }
-                    if (dynCls.getStream())
+                    if (!dynCls.getStream())
                     {
+                        dynCls.closeFrames();
+                        return;
                     }
                     numFrames = dynCls.getTotalNumberOfFrames();
                     _speed = dynCls.videoFPS();
@@ -287,7 +293,7 @@ namespace MediaStreamSourceNS.Classes
                         }
                         // Now we can do whatever we want in here--it's asynchronous.
                         Sample sample = new Sample();
-                        sample.sampleBuffer = RGBASample;
+                        sample.sampleBuffer = (byte[])RGBASample.Clone();
                         sample.sampleTime = DateTime.Now;
 
                         // Threads locked here to do quick check and then carry on with over threads

@@ -127,17 +127,21 @@ namespace MediaStreamSrc.Classes
 
         protected override void CloseMedia()
         {
-            // Clear all when finished
-            sampleBufferList.Clear();
-            sampleBufferList = null;
+            // Clear all when finished. The worker stops, and checks _done under the same lock
+            // before it touches the queue.
+            lock (this)
+            {
+                _done = true;
+                sampleBufferList.Clear();
+                sampleBufferList = null;
+            }
 
             _stream.Close();
             _stream = null;
         }
 
         /// <summary>
-        /// _done is static, so this stops the worker of every instance, and startStreamThread
-        /// clears it again.
+        /// Stops this source's worker, after the frame it is on.
         /// </summary>
         public void closeStream() { _done = true; }
 
@@ -145,7 +149,7 @@ namespace MediaStreamSrc.Classes
         /// Clearing drops frames converted with the old orientation, so the change shows on the
         /// next sample.
         /// </summary>
-        public void flipped(bool val) { _flipped = val; sampleBufferList.Clear(); }
+        public void flipped(bool val) { _flipped = val; lock (this) { sampleBufferList.Clear(); } }
 
         private void retrieveSampleThread()
         {
@@ -156,9 +160,10 @@ namespace MediaStreamSrc.Classes
             Sample temp = null;
             lock (this)
             {
-                // Monitor.Wait releases the lock until the producer pulses. On timeout, progress 0
+                // Monitor.Wait releases the lock until the producer pulses, and waits again if
+                // another request or a flip emptied the queue first. On timeout, progress 0
                 // reports buffering and no sample is completed for this request.
-                if (sampleBufferList.Count == 0)
+                while (sampleBufferList.Count == 0)
                 {
                     if (!Monitor.Wait(this, timeout))
                     {
@@ -265,10 +270,13 @@ namespace MediaStreamSrc.Classes
                         }
 
                         Sample sample = new Sample();
-                        sample.sampleBuffer = RGBA_Sample;
+                        // A copy, so the next conversion does not overwrite a queued frame.
+                        sample.sampleBuffer = (byte[])RGBA_Sample.Clone();
                         sample.sampleTime = DateTime.Now;
                         lock (this)
                         {
+                            // A closed source has no queue any more.
+                            if (_done) break;
                             // Dropping the oldest frame keeps the producer from ever waiting on
                             // the consumer.
                             if (sampleBufferList.Count == numberOfSamplesBuffer)
@@ -305,6 +313,6 @@ namespace MediaStreamSrc.Classes
         /// Static, so it is shared by every instance and set by whichever worker ran last.
         /// </summary>
         public static long _speed = 30;
-        private static bool _done = true;
+        private bool _done = true;
     }
 }
