@@ -82,8 +82,8 @@ namespace MediaStreamSourceNS.Classes
         /// </summary>
         byte[] frameBytes = new byte[_frameHeight * _frameWidth * 3]; //24
         /// <summary>
-        /// The worker converts each frame into this array and queues a copy of it, so the next
-        /// conversion does not overwrite a frame that waits in the queue.
+        /// The worker converts each frame into a new array, so the next conversion does not
+        /// overwrite a frame that waits in the queue.
         /// </summary>
         byte[] RGBASample = new byte[_frameBufferSize]; //32
 
@@ -249,6 +249,7 @@ namespace MediaStreamSourceNS.Classes
                     while (!_done)
                     {
                         frameBytes = dynCls.getFrameRGBBits(0,_speed); //24 bits
+                        RGBASample = new byte[_frameBufferSize];
                         j = 0;
                         if(!_rotate)
                         {
@@ -293,7 +294,7 @@ namespace MediaStreamSourceNS.Classes
                         }
                         // Now we can do whatever we want in here--it's asynchronous.
                         Sample sample = new Sample();
-                        sample.sampleBuffer = (byte[])RGBASample.Clone();
+                        sample.sampleBuffer = RGBASample;
                         sample.sampleTime = DateTime.Now;
 
                         // Threads locked here to do quick check and then carry on with over threads

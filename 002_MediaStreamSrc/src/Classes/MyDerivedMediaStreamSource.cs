@@ -235,6 +235,8 @@ namespace MediaStreamSrc.Classes
                     while (!_done)
                     {
                         RGB_Sample = dynVid.getFrameRGBBits(0, _speed);
+                        // A new array each frame, so the conversion does not overwrite a queued frame.
+                        RGBA_Sample = new byte[_count];
                         j = 0;
                         if (!_flipped)
                         {
@@ -270,8 +272,7 @@ namespace MediaStreamSrc.Classes
                         }
 
                         Sample sample = new Sample();
-                        // A copy, so the next conversion does not overwrite a queued frame.
-                        sample.sampleBuffer = (byte[])RGBA_Sample.Clone();
+                        sample.sampleBuffer = RGBA_Sample;
                         sample.sampleTime = DateTime.Now;
                         lock (this)
                         {
