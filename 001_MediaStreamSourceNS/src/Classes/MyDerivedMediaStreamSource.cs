@@ -57,7 +57,7 @@ namespace MediaStreamSourceNS.Classes
         /// The wait for a frame, in seconds, is whatever the static _speed holds at construction:
         /// 30 by default, or the rate left by an earlier stream.
         /// </summary>
-        TimeSpan timeout = TimeSpan.FromSeconds((double)_speed);
+        TimeSpan timeout = TimeSpan.FromSeconds(_speed);
 
         public static long _speed = 30;
 
@@ -118,7 +118,7 @@ namespace MediaStreamSourceNS.Classes
 
             // Duration zero and CanSeek false describe an open-ended live stream, so SeekAsync
             // only has to acknowledge.
-            mediaSourceAttributes[MediaSourceAttributesKeys.Duration] = TimeSpan.FromSeconds(0).Ticks.ToString(CultureInfo.InvariantCulture); ;
+            mediaSourceAttributes[MediaSourceAttributesKeys.Duration] = TimeSpan.FromSeconds(0).Ticks.ToString(CultureInfo.InvariantCulture);
             mediaSourceAttributes[MediaSourceAttributesKeys.CanSeek] = false.ToString();
 
             this.ReportOpenMediaCompleted(mediaSourceAttributes, mediaStreamDescriptions);
@@ -195,7 +195,7 @@ namespace MediaStreamSourceNS.Classes
             MediaStreamSample mediaSample = new MediaStreamSample(_videoDesc, _frameStream, _frameStreamOffset, _frameStreamSize, _currentTime, emptyDictionary);
 
             // Increment the time for the next sample by twice the frame duration.
-            _currentTime += (int)TimeSpan.FromSeconds(1 / ((double)_speed)).Ticks*2;
+            _currentTime += TimeSpan.FromSeconds(1 / ((double)_speed)).Ticks*2;
 
             // Each timestamp advances by twice the frame duration; at 30 fps that is 2 x 333,333 =
             // 666,666 ticks.

@@ -181,7 +181,7 @@ namespace MediaStreamSrc.Classes
             MediaStreamSample mediaSample = new MediaStreamSample(_videoDesc, _stream, _offset, _count, _timeStamp, emptyDictionary);
             // FromSeconds keeps whole milliseconds. At 30 fps the step is 33 ms = 330,000 ticks,
             // doubled to 660,000.
-            _timeStamp += (int)TimeSpan.FromSeconds(1.0 / _speed).Ticks * 2;
+            _timeStamp += TimeSpan.FromSeconds(1.0 / _speed).Ticks * 2;
 
             // base is used to indicate the type of method should be searched for
             // If we had created a ReportGetSampleProgress method within this class
