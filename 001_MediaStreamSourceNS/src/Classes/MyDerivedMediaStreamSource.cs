@@ -261,7 +261,7 @@ namespace MediaStreamSourceNS.Classes
 
                                 RGBASample[j + 3] = 255;  //alpha
 
-  j += 4;
+  j += _framePixelSize;
   }
 
 
@@ -285,7 +285,7 @@ namespace MediaStreamSourceNS.Classes
 
                                     RGBASample[j + 3] = 255;  //alpha
 
-                                    j += 4;
+                                    j += _framePixelSize;
 
                                 }
                             }

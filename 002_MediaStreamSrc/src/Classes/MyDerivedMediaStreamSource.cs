@@ -56,8 +56,8 @@ namespace MediaStreamSrc.Classes
 
         BackgroundWorker _worker = new BackgroundWorker();
 
-        private byte[] RGB_Sample = new byte[640 * 480 * 3];
-        private byte[] RGBA_Sample = new byte[640 * 480 * 4];
+        private byte[] RGB_Sample = new byte[_frameWidth * _frameHeight * 3];
+        private byte[] RGBA_Sample = new byte[_count];
 
         /// <summary>
         /// Matches the Flip checkbox, which starts checked.
