@@ -157,7 +157,7 @@ namespace MediaStreamSrc.Classes
             // The one MemoryStream is rewritten from position 0 for each sample, so the offset is
             // always 0.
             _stream.Seek(0, SeekOrigin.Begin);
-            Sample temp = null;
+            Sample sample = null;
             lock (this)
             {
                 // Monitor.Wait releases the lock until the producer pulses, and waits again if
@@ -171,12 +171,12 @@ namespace MediaStreamSrc.Classes
                         return;
                     }
                 }
-                temp = sampleBufferList.Dequeue();
+                sample = sampleBufferList.Dequeue();
                 // Wakes another request thread waiting on the same lock.
                 Monitor.Pulse(this);
             }
 
-            _stream.Write(temp.sampleBuffer, 0, _count);
+            _stream.Write(sample.sampleBuffer, 0, _count);
 
             MediaStreamSample mediaSample = new MediaStreamSample(_videoDesc, _stream, _offset, _count, _timeStamp, emptyDictionary);
             // FromSeconds keeps whole milliseconds. At 30 fps the step is 33 ms = 330,000 ticks,
@@ -229,8 +229,8 @@ namespace MediaStreamSrc.Classes
                    
                     int j = 0;
                     // 3 bytes per RGB pixel, so a row is 640 x 3 = 1,920 bytes.
-                    int offset = 3;
-                    int framewidthmultiple = _frameWidth * offset;
+                    int rgbPixelSize = 3;
+                    int framewidthmultiple = _frameWidth * rgbPixelSize;
 
                     while (!_done)
                     {
@@ -242,7 +242,7 @@ namespace MediaStreamSrc.Classes
                         {
                             // Each 3-byte pixel is copied in order with alpha 255 added. For
                             // example, pixel 2 reads bytes 6 to 8 and writes bytes 8 to 11.
-                            for (int i = 0; i < RGB_Sample.Length; i += offset)
+                            for (int i = 0; i < RGB_Sample.Length; i += rgbPixelSize)
                             {
                                 RGBA_Sample[j] = RGB_Sample[i];
                                 RGBA_Sample[j + 1] = RGB_Sample[i + 1];
@@ -261,7 +261,7 @@ namespace MediaStreamSrc.Classes
                             {
                                 for (int k = 0; k < _frameWidth; k++)
                                 {
-                                    index = i - framewidthmultiple + k * offset + 1;
+                                    index = i - framewidthmultiple + k * rgbPixelSize + 1;
                                     RGBA_Sample[j] = RGB_Sample[index];
                                     RGBA_Sample[j + 1] = RGB_Sample[index + 1];
                                     RGBA_Sample[j + 2] = RGB_Sample[index + 2];
