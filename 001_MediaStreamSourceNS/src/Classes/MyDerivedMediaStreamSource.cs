@@ -87,8 +87,8 @@ namespace MediaStreamSourceNS.Classes
         /// </summary>
         byte[] RGBASample = new byte[_frameBufferSize]; //32
 
-        // Boolean for whether or not to rotate the AVI
-        private bool _rotate = true;
+        // Boolean for whether or not to flip the AVI
+        private bool _flipped = true;
 
         // This is used to set the videodescription of the standardizing streaming media source we are creating for the MediaElement
         protected override void OpenMediaAsync()
@@ -251,7 +251,7 @@ namespace MediaStreamSourceNS.Classes
                         frameBytes = dynCls.getFrameRGBBits(0,_speed); //24 bits
                         RGBASample = new byte[_frameBufferSize];
                         j = 0;
-                        if(!_rotate)
+                        if(!_flipped)
                         {
                             for (int k = 0; k < frameBytes.Length; k += 3)
                             {
@@ -268,7 +268,7 @@ namespace MediaStreamSourceNS.Classes
                         }
                         else
                         {
-                            // When rotating, rows are read from the last row to the first, which
+                            // When flipped, rows are read from the last row to the first, which
                             // flips the image vertically.
                             for (int k = frameBytes.Length - 1; k > -1; k-=_frameWidth*3)
                             {
