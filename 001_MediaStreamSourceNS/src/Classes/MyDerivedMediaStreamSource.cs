@@ -85,7 +85,7 @@ namespace MediaStreamSourceNS.Classes
         /// The worker converts each frame into a new array, so the next conversion does not
         /// overwrite a frame that waits in the queue.
         /// </summary>
-        byte[] RGBASample = new byte[_frameBufferSize]; //32
+        byte[] RGBASample; //32
 
         // Boolean for whether or not to flip the AVI
         private bool _flipped = true;

@@ -57,7 +57,7 @@ namespace MediaStreamSrc.Classes
         BackgroundWorker _worker = new BackgroundWorker();
 
         private byte[] RGB_Sample = new byte[_frameWidth * _frameHeight * 3];
-        private byte[] RGBA_Sample = new byte[_count];
+        private byte[] RGBA_Sample;
 
         /// <summary>
         /// Matches the Flip checkbox, which starts checked.
